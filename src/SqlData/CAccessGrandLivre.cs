@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 
-using Gestion_ZENSADEX;
-
 using eCDFObjects.Data;
 
 namespace eCDFObjects.SqlData
@@ -20,7 +18,7 @@ namespace eCDFObjects.SqlData
             // ...........      Fonctions Principales
             #region Fonctions Principales
 
-            internal CAccessCompteElement(string _nombddaccess, int _annee, bool _isconsolidate, DataBaseZENSADEX _dbitype, InfosConnectZENSADEX _datadb)
+            internal CAccessCompteElement(string _nombddaccess, int _annee, bool _isconsolidate, DataBaseIGE _dbitype, InfosConnectIGE _datadb)
                 : base(_nombddaccess)
             {
                 annee = _annee;
@@ -622,7 +620,7 @@ namespace eCDFObjects.SqlData
             bool isconsolidate;
             List<CValMontantGL> valmontlist;
 
-            internal CAccessCompteValeur(DataBaseZENSADEX _dbitype, InfosConnectZENSADEX _datadb, int _annee, bool _isconsolidate)
+            internal CAccessCompteValeur(DataBaseIGE _dbitype, InfosConnectIGE _datadb, int _annee, bool _isconsolidate)
             : base(_dbitype, _datadb)
             {
                 annee = _annee;
@@ -819,7 +817,7 @@ namespace eCDFObjects.SqlData
 
         CAccessCompteElement MyAccessCompteElement;
 
-        internal CAccessGrandLivre(string _fileaccessmdb, DataBaseZENSADEX _dbitype, InfosConnectZENSADEX _datadb, int _annee, bool _isconsolidate)
+        internal CAccessGrandLivre(string _fileaccessmdb, DataBaseIGE _dbitype, InfosConnectIGE _datadb, int _annee, bool _isconsolidate)
         {
             MyAccessCompteElement = new CAccessCompteElement(_fileaccessmdb, _annee, _isconsolidate, _dbitype, _datadb);
         }
