@@ -1732,7 +1732,7 @@ namespace eCDFObjects.SqlData
                                 // The comparison below sets mapstd as soon as one personal account
                                 // is missing from the standard list. When the counts are equal,
                                 // that means both lists hold the same accounts in any order.
-                                for (int q = 1; q < _paramslist.Count; q++)
+                                for (int q = 0; q < _paramslist.Count; q++)
                                 {
                                     foreach (var strprm in _paramslist)
                                     {
