@@ -1,7 +1,9 @@
 // Stand-in for System.Data.OleDb.OleDbCommand (see OleDbConnection.cs): hands the SQL, unchanged,
 // to the engine that the connection opened, with the values of Parameters bound to its '?' marks
-// in order.
+// in order. A date goes to SQLite as the number yyyyMMdd, the form its files keep dates in.
 using System.Data.Common;
+using System.Globalization;
+using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
@@ -30,7 +32,8 @@ namespace System.Data.OleDb
             foreach (object value in parameters.Values)
             {
                 DbParameter parameter = command.CreateParameter();
-                parameter.Value = value;
+                parameter.Value = (value is DateTime && connection.Engine is SqliteConnection)
+                    ? (object)int.Parse(((DateTime)value).ToString("yyyyMMdd", CultureInfo.InvariantCulture)) : value;
                 command.Parameters.Add(parameter);
             }
             return new OleDbDataReader(command.ExecuteReader());

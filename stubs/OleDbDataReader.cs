@@ -27,6 +27,11 @@ namespace System.Data.OleDb
 
         public string GetString(int _ordinal)
         {
+            // As with OLE DB, a NULL is no string.
+            if (reader.IsDBNull(_ordinal))
+            {
+                throw new InvalidCastException("La colonne " + _ordinal + " est NULL.");
+            }
             return Convert.ToString(reader.GetValue(_ordinal), CultureInfo.InvariantCulture);
         }
 

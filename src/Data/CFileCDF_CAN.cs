@@ -348,8 +348,9 @@ namespace eCDFObjects.Data
                 }
                 else
                 {
-                    // Dates use the day/month/year form, for example 31/12/2021.
-                    _strbalisevalue = String.Format("{0:dd/MM/yyyy}", _dtebalisevalue);
+                    // Dates use the day/month/year form with slashes whatever the culture, for
+                    // example 31/12/2021.
+                    _strbalisevalue = String.Format("{0:dd'/'MM'/'yyyy}", _dtebalisevalue);
                 }
                 CDFXMLWriteElementID("TextField", _attributvalue, _strbalisevalue);
             }

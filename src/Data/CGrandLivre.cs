@@ -403,9 +403,7 @@ namespace eCDFObjects.Data
 					{ this.cdffile.AddErrorMessage(String.Format(contientidentique,"0161","2257")); }
 				//0162 Total général charges
 				val=String.Format("{0:0.00}",val0162).Replace(".",",");
-				// This check compares the decimals directly, unlike its neighbours, so equal
-				// values with different scale still match but no rounding is applied.
-				if(val0162!=val2258)
+				if(val!=String.Format("{0:0.00}",val2258).Replace(".",","))
 					{ this.cdffile.AddErrorMessage(String.Format(contientidentique,"0162","2258")); }
 				//1111 IA - Charges non déductibles
 				val=String.Format("{0:0.00}",val1111).Replace(".",",");

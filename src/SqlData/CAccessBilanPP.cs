@@ -167,6 +167,7 @@ namespace eCDFObjects.SqlData
                         catch
                         {
                             Console.Write("Impossible de récupérer le tableau de passage.");
+                            throw;
                         }
                         finally
                         {
@@ -405,10 +406,9 @@ namespace eCDFObjects.SqlData
                     _rubriclist.Add(new eCDFObjects.Data.CRubriqueBP(strCode, strLibelle1, strCodeParent, strCodeReference,
                         strCodeTrExerciceN_0, strCodeTrExerciceN_1, valeurexercicen_0, valeurexercicen_1, typesenscalc,
                         isresultat, boolValeurPositive));
-                    // A cancel stops after the current line has been added. The connection is left
-                    // open.
+                    // A cancel stops after the current line has been added.
                     _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                    if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                    if (_bilanpp.GetCDFFile().IsCancelled) { MyReader.Close(); MyConnection.Close(); return; }
                     // Progress goes up by 4 for each line read.
                     _bilanpp.GetCDFFile().UpdateJauge(4); // Jauge
                 }
@@ -740,7 +740,7 @@ namespace eCDFObjects.SqlData
                         strCodeTrExerciceN_0, strCodeTrExerciceN_1, valeurexercicen_0, valeurexercicen_1, typesenscalc,
                         isresultat, boolValeurPositive));
                     _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                    if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                    if (_bilanpp.GetCDFFile().IsCancelled) { MyReader.Close(); MyConnection.Close(); return; }
                     _bilanpp.GetCDFFile().UpdateJauge(4); // Jauge
                 }
 
@@ -891,7 +891,7 @@ namespace eCDFObjects.SqlData
                         strCodeTrExerciceN_0, strCodeTrExerciceN_1, valeurexercicen_0, valeurexercicen_1, typesenscalc,
                         isresultat, boolValeurPositive));
                     _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                    if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                    if (_bilanpp.GetCDFFile().IsCancelled) { MyReader.Close(); MyConnection.Close(); return; }
                     _bilanpp.GetCDFFile().UpdateJauge(4); // Jauge
                 }
 
@@ -1059,7 +1059,7 @@ namespace eCDFObjects.SqlData
                                         }
 
                                         _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                                        if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                                        if (_bilanpp.GetCDFFile().IsCancelled) { MyReaderItem.Close(); MyReader.Close(); MyConnection.Close(); return; }
                                     }
                                 }
                                 MyReaderItem.Close();
@@ -1124,7 +1124,7 @@ namespace eCDFObjects.SqlData
                                         }
 
                                         _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                                        if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                                        if (_bilanpp.GetCDFFile().IsCancelled) { MyReaderItem.Close(); MyReader.Close(); MyConnection.Close(); return; }
                                     }
                                 }
                                 MyReaderItem.Close();
@@ -1161,7 +1161,7 @@ namespace eCDFObjects.SqlData
                             }
 
                             _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                            if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                            if (_bilanpp.GetCDFFile().IsCancelled) { MyReader.Close(); MyConnection.Close(); return; }
                             // Progress goes up by 4 for each sum line processed.
                             _bilanpp.GetCDFFile().UpdateJauge(4); // Jauge
                         }
@@ -1170,9 +1170,9 @@ namespace eCDFObjects.SqlData
 
                 MyReader.Close();
 
-                // Cancel is checked once more before closing, after all sum rows have been read.
+                // Cancel is checked once more, after all sum rows have been read.
                 _bilanpp.GetCDFFile().CancelWorkAction(); // Annulation de l'action en cours
-                if (_bilanpp.GetCDFFile().IsCancelled) { return; }
+                if (_bilanpp.GetCDFFile().IsCancelled) { MyConnection.Close(); return; }
 
                 MyConnection.Close();
             }

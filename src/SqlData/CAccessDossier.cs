@@ -37,30 +37,34 @@ namespace eCDFObjects.SqlData {
             System.Data.OleDb.OleDbCommand commdb;
             System.Data.OleDb.OleDbConnection olecomm = TheNewConnection();
             olecomm.Open();
-            string sql = "";
-            switch (dbitype) {
-                case DataBaseIGE.dbiHfSqlClassic:
-                    sql = "SELECT CheminDonnees FROM SOCIETE WHERE (Code = ?)";
-                    break;
-                case DataBaseIGE.dbiHfSqlCltSrvr:
-                    sql = "SELECT NomDeLaBase FROM SOCIETE WHERE (Code = ?)";
-                    break;
-                default:
-                    break;
-            }
-            if ((sql != "")) {
-                commdb = new System.Data.OleDb.OleDbCommand(sql, olecomm);
-                // A null code is sent as "" so the parameter always has a value; it then matches
-                // no row unless a company has an empty code.
-                commdb.Parameters.AddWithValue("Code", (object)_codedossier ?? "");
-                System.Data.OleDb.OleDbDataReader reader = commdb.ExecuteReader();
-                if (reader.Read()) {
-                    // Only the first matching row is used; duplicate codes are ignored.
-                    dbdossier = reader.GetString(0);
+            try {
+                string sql = "";
+                switch (dbitype) {
+                    case DataBaseIGE.dbiHfSqlClassic:
+                        sql = "SELECT CheminDonnees FROM SOCIETE WHERE (Code = ?)";
+                        break;
+                    case DataBaseIGE.dbiHfSqlCltSrvr:
+                        sql = "SELECT NomDeLaBase FROM SOCIETE WHERE (Code = ?)";
+                        break;
+                    default:
+                        break;
                 }
-                reader.Close();
+                if ((sql != "")) {
+                    commdb = new System.Data.OleDb.OleDbCommand(sql, olecomm);
+                    // A null code is sent as "" so the parameter always has a value; it then matches
+                    // no row unless a company has an empty code.
+                    commdb.Parameters.AddWithValue("Code", (object)_codedossier ?? "");
+                    System.Data.OleDb.OleDbDataReader reader = commdb.ExecuteReader();
+                    if (reader.Read()) {
+                        // Only the first matching row is used; duplicate codes are ignored.
+                        dbdossier = reader.GetString(0);
+                    }
+                    reader.Close();
+                }
             }
-            olecomm.Close();
+            finally {
+                olecomm.Close();
+            }
             return dbdossier;
         }
         

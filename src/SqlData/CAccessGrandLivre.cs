@@ -135,11 +135,12 @@ namespace eCDFObjects.SqlData
                     _accountlist.Add(new CRubriqueGL(sCode, sCodeParent, sCodeTraiterSolD, sCodeTraiterSolC, valeurSolD, valeurSolC,
                         bDoitEtreAfficher, true));
 
-                    // Returning here leaves the reader and connection open and the list partly
-                    // filled.
+                    // Returning here leaves the list partly filled.
                     _grandlivre.GetCDFFile().CancelWorkAction();
                     if (_grandlivre.GetCDFFile().IsCancelled)
                     {
+                        myReader.Close();
+                        MyConnectionSVL.Close();
                         return;
                     }
                     _grandlivre.GetCDFFile().UpdateJauge(2);
@@ -258,7 +259,7 @@ namespace eCDFObjects.SqlData
                                 // Codes not found in the list add nothing. Summary rubrics added
                                 // earlier in this loop can be found too, so a rubric may sum
                                 // others that sort before it.
-                                CRubriqueGL rubriquesum = _accountlist.Find((CRubriqueGL rgl) =>
+                                CRubriqueGL rubriquesum = (_accountlist == null) ? null : _accountlist.Find((CRubriqueGL rgl) =>
                                     (rgl.Code == sCodeRubrique));
                                 if (rubriquesum != null)
                                 {
@@ -277,6 +278,9 @@ namespace eCDFObjects.SqlData
                                 _grandlivre.GetCDFFile().CancelWorkAction();
                                 if (_grandlivre.GetCDFFile().IsCancelled)
                                 {
+                                    myCmdReader.Close();
+                                    myReader.Close();
+                                    MyConnectionSVL.Close();
                                     return;
                                 }
                             }
@@ -294,6 +298,8 @@ namespace eCDFObjects.SqlData
                         _grandlivre.GetCDFFile().CancelWorkAction();
                         if (_grandlivre.GetCDFFile().IsCancelled)
                         {
+                            myReader.Close();
+                            MyConnectionSVL.Close();
                             return;
                         }
                         _grandlivre.GetCDFFile().UpdateJauge(2);
@@ -305,6 +311,7 @@ namespace eCDFObjects.SqlData
                 _grandlivre.GetCDFFile().CancelWorkAction();
                 if (_grandlivre.GetCDFFile().IsCancelled)
                 {
+                    MyConnectionSVL.Close();
                     return;
                 }
                 MyConnectionSVL.Close();
@@ -411,7 +418,7 @@ namespace eCDFObjects.SqlData
                                             sCodeRubriqueD = sCodeRubriqueD.Trim();
                                         }
 
-                                        CRubriqueGL rubriquesum = _accountlist.Find((CRubriqueGL rgl) =>
+                                        CRubriqueGL rubriquesum = (_accountlist == null) ? null : _accountlist.Find((CRubriqueGL rgl) =>
                                             (rgl.CodeSoldeD == sCodeRubriqueD));
 
                                         if (rubriquesum != null)
@@ -441,6 +448,9 @@ namespace eCDFObjects.SqlData
                                         _grandlivre.GetCDFFile().CancelWorkAction();
                                         if (_grandlivre.GetCDFFile().IsCancelled)
                                         {
+                                            myCmdReader.Close();
+                                            myReader.Close();
+                                            MyConnectionSVL.Close();
                                             return;
                                         }
                                     }
@@ -490,7 +500,7 @@ namespace eCDFObjects.SqlData
                                             sCodeRubriqueC = sCodeRubriqueC.Trim();
                                         }
 
-                                        CRubriqueGL rubriquesum = _accountlist.Find((CRubriqueGL rgl) =>
+                                        CRubriqueGL rubriquesum = (_accountlist == null) ? null : _accountlist.Find((CRubriqueGL rgl) =>
                                             (rgl.CodeSoldeC == sCodeRubriqueC));
 
                                         if (rubriquesum != null)
@@ -517,6 +527,9 @@ namespace eCDFObjects.SqlData
                                         _grandlivre.GetCDFFile().CancelWorkAction();
                                         if (_grandlivre.GetCDFFile().IsCancelled)
                                         {
+                                            myCmdReader.Close();
+                                            myReader.Close();
+                                            MyConnectionSVL.Close();
                                             return;
                                         }
                                     }
@@ -572,6 +585,8 @@ namespace eCDFObjects.SqlData
                             _grandlivre.GetCDFFile().CancelWorkAction();
                             if (_grandlivre.GetCDFFile().IsCancelled)
                             {
+                                myReader.Close();
+                                MyConnectionSVL.Close();
                                 return;
                             }
                             _grandlivre.GetCDFFile().UpdateJauge(2);
@@ -583,6 +598,7 @@ namespace eCDFObjects.SqlData
                 _grandlivre.GetCDFFile().CancelWorkAction();
                 if (_grandlivre.GetCDFFile().IsCancelled)
                 {
+                    MyConnectionSVL.Close();
                     return;
                 }
                 MyConnectionSVL.Close();
@@ -670,9 +686,8 @@ namespace eCDFObjects.SqlData
 
                 decimal valResS6 = (decimal)0.00;
                 decimal valResC7 = (decimal)0.00;
-                // The result totals are computed only for 2013 to 2019; from 2020 on they stay
-                // zero, yet the 142 row below is still overwritten or added with these zeros
-                // whenever the year is 2013 or later.
+                // The result totals are computed only for 2013 to 2019, the years in which they
+                // stand in for account 142; from 2020 on, 142 keeps its own balance.
                 if (annee >= 2013 & annee <= 2019)
                 {
                     if (!isconsolidate)
@@ -774,10 +789,10 @@ namespace eCDFObjects.SqlData
                             valeurSolC = (decimal)myReader.GetDouble(2);
                         }
 
-                        // Account 142 takes the class 6 and class 7 totals in place of its own
-                        // balances, so its debit is the sum of debits of classes 6 and 7 and its
-                        // credit the sum of their credits.
-                        if (sCodePCN == "142" & annee >= 2013)
+                        // From 2013 to 2019, account 142 takes the class 6 and class 7 totals in
+                        // place of its own balances, so its debit is the sum of debits of classes 6
+                        // and 7 and its credit the sum of their credits.
+                        if (sCodePCN == "142" & annee >= 2013 & annee <= 2019)
                         {
                             bYaLesol = true;
                             valeurSolD = valResS6;
@@ -798,7 +813,7 @@ namespace eCDFObjects.SqlData
                 myReader.Close();
                 // When no balance row carries code 142, one is added with the class 6 and 7 totals
                 // so that the lookup by code still finds it.
-                if (annee >= 2013 && !bYaLesol)
+                if (annee >= 2013 && annee <= 2019 && !bYaLesol)
                 {
                     bYaLesol = true;
                     if (valmontlist == null)

@@ -137,8 +137,8 @@ namespace eCDFObjects.SqlData {
             get {
                 if ((typedocumentlist == null)) {
                     typedocumentlist = new CTypeDocumentItem[10];
-                    // An unsupported language throws but leaves the allocated array stored, so
-                    // later reads return ten null entries.
+                    // An unsupported language throws and leaves nothing stored, so later reads
+                    // throw too.
                     switch (idlangue) {
                         case 1:
                             // The IDs restart in each category; look up by the (ID, IDCategorie)
@@ -179,6 +179,7 @@ namespace eCDFObjects.SqlData {
                             typedocumentlist[9] = new CTypeDocumentItem(8, 2, "Quaterly recapitulative statement of intracommunity of services");
                             break;
                         default:
+                            typedocumentlist = null;
                             throw new System.Exception("La langue des documents comptables n\'a pas été défini!");
                     }
                 }
@@ -207,6 +208,7 @@ namespace eCDFObjects.SqlData {
                             categoriedocslist[1] = new CCategorieDocumentItem(2, "Value Added Tax (VAT)");
                             break;
                         default:
+                            categoriedocslist = null;
                             throw new System.Exception("La langue des catégories de documents n\'a pas été défini!");
                     }
                 }
@@ -238,6 +240,7 @@ namespace eCDFObjects.SqlData {
                             languedocumentlist[2] = new CLangueDocumentItem("EN", "English");
                             break;
                         default:
+                            languedocumentlist = null;
                             throw new System.Exception("La langue des documents comptables n\'a pas été défini!");
                     }
                 }

@@ -56,23 +56,27 @@ namespace eCDFObjects.SqlData {
                 System.Data.OleDb.OleDbDataReader reader;
                 System.Data.OleDb.OleDbConnection olecomm = TheNewConnection();
                 olecomm.Open();
-                agentnummat = "";
-                agentnumrcs = "";
-                agentnumtva = "";
-                agentprefix = "";
-                System.Data.OleDb.OleDbCommand commdb = new System.Data.OleDb.OleDbCommand("SELECT Matricule, RegistreCom, NumeroTVA, PrefixeCDF FROM PARAMS_INTRASTAT ", 
-                        olecomm);
-                reader = commdb.ExecuteReader();
-                if (reader.Read()) {
-                    // GetString throws on a NULL column, so every column must be filled for the
-                    // load to succeed.
-                    agentnummat = reader.GetString(0);
-                    agentnumrcs = reader.GetString(1);
-                    agentnumtva = reader.GetString(2);
-                    agentprefix = reader.GetString(3);
+                try {
+                    agentnummat = "";
+                    agentnumrcs = "";
+                    agentnumtva = "";
+                    agentprefix = "";
+                    System.Data.OleDb.OleDbCommand commdb = new System.Data.OleDb.OleDbCommand("SELECT Matricule, RegistreCom, NumeroTVA, PrefixeCDF FROM PARAMS_INTRASTAT ", 
+                            olecomm);
+                    reader = commdb.ExecuteReader();
+                    if (reader.Read()) {
+                        // GetString throws on a NULL column, so every column must be filled for the
+                        // load to succeed.
+                        agentnummat = reader.GetString(0);
+                        agentnumrcs = reader.GetString(1);
+                        agentnumtva = reader.GetString(2);
+                        agentprefix = reader.GetString(3);
+                    }
+                    reader.Close();
                 }
-                reader.Close();
-                olecomm.Close();
+                finally {
+                    olecomm.Close();
+                }
             }
             // The flag is set only after the load completes, so a failed load is retried on the
             // next access.

@@ -38,9 +38,9 @@ namespace eCDFObjects.SqlData {
         }
         
         public override string ToString() {
-            // The slashes in the format are literal, so the output is dd/MM/yyyy whatever the
+            // The slashes in the format are quoted, so the output is dd/MM/yyyy whatever the
             // current culture's date separator.
-            return string.Format("{0:dd/MM/yyyy}", datevaleur);
+            return string.Format("{0:dd'/'MM'/'yyyy}", datevaleur);
         }
     }
 }

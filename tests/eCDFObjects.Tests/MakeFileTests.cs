@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -148,14 +149,41 @@ namespace eCDFObjects.Tests
                 db.Doss("WTBLCORRDDEV", 2, "15", "9");
                 Comptabilite.Solde(db, 2019, 0, "15", 50, 0);
                 Comptabilite.Solde(db, 2019, 0, "17", 0, 50);
+                // From 2020, account 142 keeps its own balance.
+                db.Doss("PLAN_COMPTABLE", "11", "142", 1);
+                Comptabilite.Compte(db, "142", "", "0131", "0132");
+                Comptabilite.Solde(db, 2020, 0, "11", 0, 120);
                 Generation gen = new Generation(db);
                 gen.Annee = 2020;
 
                 Assert.Empty(gen.Errors());
+                AssertFields(gen.Fields("CA_PLANCOMPTA"), "0132", "120,00");
                 AssertFields(gen.Fields("CA_BILAN"), "101", "800,00", "102", "450,00", "202", "730,00",
                     "304", "550,00", "406", "730,00");
                 Assert.All(gen.Xml().Descendants(ns + "Declaration"), d => Assert.Equal("2", (string)d.Attribute("model")));
                 Assert.Single(gen.Xml().Descendants(ns + "DeclarationGroup"));
+            }
+        }
+
+        [Fact]
+        public void DatesKeepTheirSlashesUnderACultureWithAnotherSeparator()
+        {
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (Databases db = new Databases())
+                {
+                    Comptabilite.Remplir(db, 2024);
+                    Generation gen = new Generation(db);
+
+                    Assert.Empty(gen.Errors());
+                    AssertFields(gen.Fields("CA_BILAN"), "01", "01/01/2024", "02", "31/12/2024", "101", "800,00");
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
             }
         }
 

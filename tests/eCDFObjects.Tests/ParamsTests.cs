@@ -23,6 +23,11 @@ namespace eCDFObjects.Tests
                 Assert.Equal(new[] { "ACME", "ALPHA", "BETA" }, dossier.DossierList);
                 Assert.Equal(_clientserveur ? "acme_db" : "/data/acme", dossier.GetDbDossier("ACME"));
                 Assert.Equal("", dossier.GetDbDossier("NONE"));
+                // A company with no data location fails, and leaves the database free.
+                db.Comm("SOCIETE", "NULL", 4, null, null);
+                Assert.Throws<InvalidCastException>(() => dossier.GetDbDossier("NULL"));
+                db.Comm("SOCIETE", "GAMMA", 4, "/data/gamma", "gamma_db");
+                Assert.Equal(_clientserveur ? "gamma_db" : "/data/gamma", dossier.GetDbDossier("GAMMA"));
             }
         }
 
