@@ -76,23 +76,27 @@ namespace eCDFObjects.SqlData {
                 System.Data.OleDb.OleDbCommand commdb;
                 System.Data.OleDb.OleDbConnection olecomm = TheNewConnection();
                 olecomm.Open();
-                commdb = new System.Data.OleDb.OleDbCommand("SELECT Code FROM SOCIETE WHERE (TypePlan = 4) ORDER BY Code ", olecomm);
-                System.Data.OleDb.OleDbDataReader reader = commdb.ExecuteReader();
-                int itemp = 0;
-                // The array grows by one per row, so N rows cost N resizes; with no rows the list
-                // stays null, not empty.
-                while (reader.Read()) {
-                    itemp = (itemp + 1);
-                    if ((dossierlist == null)) {
-                        dossierlist = new string[(itemp)];
+                try {
+                    commdb = new System.Data.OleDb.OleDbCommand("SELECT Code FROM SOCIETE WHERE (TypePlan = 4) ORDER BY Code ", olecomm);
+                    System.Data.OleDb.OleDbDataReader reader = commdb.ExecuteReader();
+                    int itemp = 0;
+                    // The array grows by one per row, so N rows cost N resizes; with no rows the list
+                    // stays null, not empty.
+                    while (reader.Read()) {
+                        itemp = (itemp + 1);
+                        if ((dossierlist == null)) {
+                            dossierlist = new string[(itemp)];
+                        }
+                        else {
+                            System.Array.Resize(ref dossierlist, itemp);
+                        }
+                        dossierlist[(itemp - 1)] = reader.GetString(0);
                     }
-                    else {
-                        System.Array.Resize(ref dossierlist, itemp);
-                    }
-                    dossierlist[(itemp - 1)] = reader.GetString(0);
+                    reader.Close();
                 }
-                reader.Close();
-                olecomm.Close();
+                finally {
+                    olecomm.Close();
+                }
             }
             // The flag is set after the load, so a query that throws leaves it false and the next
             // read retries.
